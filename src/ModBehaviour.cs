@@ -78,11 +78,11 @@ namespace VAEDevKit
         // 物品加载逻辑
         private static void LoadItems()
         {
-            // One bad file aborts the whole loop: a JSON parse error or an exception from the
-            // invoked method stops every later file, and items already sent stay registered.
-            try
+            // A bad file is logged and skipped: a JSON parse error or an exception from the
+            // invoked method stops only that file, and the later files are still sent.
+            foreach (string jsonFilePath in GetJsonFilePaths())
             {
-                foreach (string jsonFilePath in GetJsonFilePaths())
+                try
                 {
                     // 读取JSON配置
                     string jsonConfig = File.ReadAllText(jsonFilePath);
@@ -120,10 +120,10 @@ namespace VAEDevKit
                     addItemMethod.Invoke(null, new object[] { finalJsonString });
                     Debug.Log($"[MOD2] 已加载配置文件 {Path.GetFileName(jsonFilePath)} 并发送给 MOD1。");
                 }
-            }
-            catch (Exception ex)
-            {
-                Debug.LogError($"[MOD2] 加载物品配置时发生错误: {ex.ToString()}");
+                catch (Exception ex)
+                {
+                    Debug.LogError($"[MOD2] 加载物品配置时发生错误: {ex.ToString()}");
+                }
             }
         }
 
