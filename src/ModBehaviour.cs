@@ -22,7 +22,7 @@ namespace VAEDevKit
         protected override void OnAfterSetup()
         {
             // The Json folder sits beside this mod's own DLL, not the game directory.
-            string assemblyLocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            string assemblyLocation = Assembly.GetExecutingAssembly().Location;
             string modDirectory = Path.GetDirectoryName(assemblyLocation);
             string jsonFolderPath = Path.Combine(modDirectory, "Json");
             if (!Directory.Exists(jsonFolderPath))
